@@ -14,11 +14,7 @@ namespace MetodosCSharpVFP
         private string _conta;
         private string _banco;
         private string _cedente;
-        /// <summary>
-        /// This field is never initialised here, so RetornaBoletos throws unless Boletos was
-        /// assigned first.
-        /// </summary>
-        List<Boleto> _boletos;
+        List<Boleto> _boletos = new List<Boleto>();
         public string Conta { [Description("Dados Conta")] get { return _conta; } set { _conta = value; } }
         public string Banco { [Description("Dados Banco")] get { return _banco; } set { _banco = value; } }
         public string Cedente { [Description("Dados Cedente")] get { return _cedente; } set { _cedente = value; } }
@@ -34,12 +30,11 @@ namespace MetodosCSharpVFP
         }
 
 		/// <summary>
-		/// Takes Object so COM clients can pass any instance. The body returns without storing
-		/// anything.
+		/// Takes Object so COM clients can pass any instance, and stores the Boleto received.
 		/// </summary>
 		public void GravaBoleto(Object boleto)
         {
-            return;
+            _boletos.Add((Boleto)boleto);
         }
 
 		public Boleto[] RetornaBoletos()
