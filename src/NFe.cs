@@ -162,8 +162,8 @@ namespace MetodosCSharpVFP
             cabeca.versaoDados = "2.00";
 
             consulta.nfeCabecMsgValue = cabeca;
-            // Requests go to the homologation (test) endpoint.
-            consulta.Url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/cadconsultacadastro2.asmx";
+            // Requests go to the homologation (test) endpoint unless the host's .config names another.
+            consulta.Url = System.Configuration.ConfigurationManager.AppSettings["UrlConsultaCadastro"] ?? "https://homologacao.nfe.fazenda.sp.gov.br/ws/cadconsultacadastro2.asmx";
 
             X509Store oX509Store = new X509Store(
                  StoreName.My,
@@ -176,9 +176,9 @@ namespace MetodosCSharpVFP
             {
                 X509Certificate2 cert = en.Current;
 
-                // Matches by friendly name. If several certificates match, the last one wins, and
-                // with none a previously selected certificate is reused.
-                if (cert.FriendlyName == NomeCertificado)
+                // Matches by the name that Certificados lists. If several certificates match, the
+                // last one wins, and with none a previously selected certificate is reused.
+                if ((string.IsNullOrEmpty(cert.FriendlyName) ? cert.GetNameInfo(X509NameType.SimpleName, false) : cert.FriendlyName) == NomeCertificado)
                 {
                     oX509Cert = cert;
                 }
@@ -252,7 +252,7 @@ namespace MetodosCSharpVFP
 
             NfeStatusServico2 nfeStatusServico = new NfeStatusServico2();
             nfeStatusServico.nfeCabecMsgValue = nfeCabec;
-            nfeStatusServico.Url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfestatusservico2.asmx";
+            nfeStatusServico.Url = System.Configuration.ConfigurationManager.AppSettings["UrlStatusServico"] ?? "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfestatusservico2.asmx";
             // The certificate is added without clearing first, because each call creates a new
             // proxy.
             nfeStatusServico.ClientCertificates.Add(oX509Cert);
