@@ -54,8 +54,7 @@ namespace MetodosCSharpVFP
                     {
                         XmlElement _Certificados = xmlDoc.CreateElement("Certificados");
                         XmlElement _Certificado = xmlDoc.CreateElement("Certificado");
-                        // Falls back to the subject's simple name when no friendly name is set.
-                        _Certificado.InnerText = (string.IsNullOrEmpty(item.FriendlyName) ? item.GetNameInfo(X509NameType.SimpleName, false) : item.FriendlyName);
+                        _Certificado.InnerText = NomeListado(item);
                         _Certificados.AppendChild(_Certificado);
                         XmlElement _SubjectName = xmlDoc.CreateElement("SubjectName");
                         if (item.SubjectName.Name != null)
@@ -143,6 +142,15 @@ namespace MetodosCSharpVFP
 				throw new Exception(ex.Message);
 			}
 		}
+
+		/// <summary>
+		/// The name under which Certificados lists a certificate and ConsultaCadastro selects it:
+		/// the friendly name, or the subject's simple name when no friendly name is set.
+		/// </summary>
+		private static string NomeListado(X509Certificate2 item)
+		{
+			return (string.IsNullOrEmpty(item.FriendlyName) ? item.GetNameInfo(X509NameType.SimpleName, false) : item.FriendlyName);
+		}
 		#endregion
 		/// <summary>
 		/// The header and the client are fields, so repeated calls reuse the same proxy instance
@@ -178,7 +186,7 @@ namespace MetodosCSharpVFP
 
                 // Matches by the name that Certificados lists. If several certificates match, the
                 // last one wins, and with none a previously selected certificate is reused.
-                if ((string.IsNullOrEmpty(cert.FriendlyName) ? cert.GetNameInfo(X509NameType.SimpleName, false) : cert.FriendlyName) == NomeCertificado)
+                if (NomeListado(cert) == NomeCertificado)
                 {
                     oX509Cert = cert;
                 }
