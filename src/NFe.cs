@@ -194,9 +194,9 @@ namespace MetodosCSharpVFP
             try
             {
                 // The certificate list is cleared first so certificates from earlier calls do not
-                // accumulate.
+                // accumulate; with none selected the query goes without one.
                 consulta.ClientCertificates.Clear();
-                consulta.ClientCertificates.Add(oX509Cert);
+                if (oX509Cert != null) consulta.ClientCertificates.Add(oX509Cert);
 
                 XmlDocument xDoc = new XmlDocument();
                 xDoc.LoadXml(strXML);
@@ -231,8 +231,8 @@ namespace MetodosCSharpVFP
 
             X509Certificate2Collection _collect = _storbase.Certificates.Find(oX509FindType, SERIAL_SELECIONADO, true);
 
-            // The field is updated only on exactly one match. Otherwise the earlier value,
-            // possibly null, is used.
+            // The field is updated only on exactly one match. Otherwise the earlier value, if any,
+            // is used.
             if (_collect.Count == 1)
             {
                 X509Certificate2Enumerator en = _collect.GetEnumerator();
@@ -262,8 +262,8 @@ namespace MetodosCSharpVFP
             nfeStatusServico.nfeCabecMsgValue = nfeCabec;
             nfeStatusServico.Url = System.Configuration.ConfigurationManager.AppSettings["UrlStatusServico"] ?? "https://homologacao.nfe.fazenda.sp.gov.br/ws/nfestatusservico2.asmx";
             // The certificate is added without clearing first, because each call creates a new
-            // proxy.
-            nfeStatusServico.ClientCertificates.Add(oX509Cert);
+            // proxy; with none selected the query goes without one.
+            if (oX509Cert != null) nfeStatusServico.ClientCertificates.Add(oX509Cert);
             var xmlRetorno = nfeStatusServico.nfeStatusServicoNF2(xmlDoc);
 
             // The store is closed only on success, since an exception from the service call skips

@@ -94,6 +94,25 @@ namespace MetodosCSharpVFP.Tests
 		}
 
 		[Fact]
+		public void Sem_certificado_escolhido_a_consulta_segue()
+		{
+			// Com os certificados fora da loja, nenhum é escolhido, nem por uma chamada anterior.
+			string[] arquivos = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), ".mono", "certs", "My"), "*.cer");
+			foreach (string arquivo in arquivos)
+				File.Move(arquivo, arquivo + ".fora");
+			try
+			{
+				Assert.Equal("107", (string)XElement.Parse(new NFe().StatusServico()).Element(nfe + "cStat"));
+				Assert.Equal("111", (string)XElement.Parse(new NFe().ConsultaCadastro("11222333000181", "OUTRO")).Element(nfe + "infCons").Element(nfe + "cStat"));
+			}
+			finally
+			{
+				foreach (string arquivo in arquivos)
+					File.Move(arquivo + ".fora", arquivo);
+			}
+		}
+
+		[Fact]
 		public void ConsultaCadastro_com_o_nome_listado()
 		{
 			string nome = (string)Certificado().Element("Certificado");
