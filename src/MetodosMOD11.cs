@@ -80,18 +80,17 @@ namespace MetodosCSharpVFP
                 // taken as-is. For "123", 3*2=6, 2, and 1*2=2, summing to 10.
                 if (i % 2 == 0)
                 {
-                    s = (int)(c - 48);
+                    s = c - 48;
                 }
                 else
-                    s = ((int)(c - 48) * 2);
-                var calcc = s;
+                    s = (c - 48) * 2;
                 // Doubled values above 9 lose 9, which equals adding their two digits, e.g. 7*2=14
                 // becomes 5.
-                if (calcc > 9)
+                if (s > 9)
                 {
-                    calcc = calcc - 9;
+                    s = s - 9;
                 }
-                Resultado += calcc;
+                Resultado += s;
             }
             // For the example sum 10, 10 % 10 = 0 and the result is "0". A sum of 13 gives 10 - 3
             // = 7.
