@@ -82,13 +82,13 @@ namespace MetodosCSharpVFP
                         XmlElement _SerialNumber = xmlDoc.CreateElement("SerialNumber");
                         if (item.SerialNumber != null)
                         {
-                            _SerialNumber.InnerText = item.SerialNumber.ToString();
+                            _SerialNumber.InnerText = item.SerialNumber;
                              _Certificados.AppendChild(_SerialNumber);
                         }
                         XmlElement _Thumbprint = xmlDoc.CreateElement("ThumbPrint");
                         if (item.Thumbprint != null)
                         {
-                            _Thumbprint.InnerText = item.Thumbprint.ToString();
+                            _Thumbprint.InnerText = item.Thumbprint;
                             _Certificados.AppendChild(_Thumbprint);
                         }
 
@@ -112,7 +112,7 @@ namespace MetodosCSharpVFP
                                     if (rsaCsp.CspKeyContainerInfo.ProviderName != null) _ProviderName.InnerText = (rsaCsp.CspKeyContainerInfo.ProviderName);
                                     // The provider type is prefixed with "0", e.g. type 1 becomes
                                     // "01".
-                                    _ProviderType.InnerText = "0" + ((int)rsaCsp.CspKeyContainerInfo.ProviderType);
+                                    _ProviderType.InnerText = "0" + rsaCsp.CspKeyContainerInfo.ProviderType;
                                 }
                             }
                         }
@@ -201,10 +201,7 @@ namespace MetodosCSharpVFP
                 XmlDocument xDoc = new XmlDocument();
                 xDoc.LoadXml(strXML);
                 XmlNode node = xDoc.DocumentElement;
-                XmlNode retXmlCons;
-                retXmlCons = consulta.consultaCadastro2(node);
-
-                strDados = retXmlCons.OuterXml;
+                strDados = consulta.consultaCadastro2(node).OuterXml;
             }
             catch (Exception)
             {
@@ -222,14 +219,13 @@ namespace MetodosCSharpVFP
             // Selects by a fixed serial number, and the third argument (true) restricts the search
             // to valid certificates.
             String SERIAL_SELECIONADO = "5CBC46DAEE1A46D3";
-            X509FindType oX509FindType = X509FindType.FindBySerialNumber;
 
             // get the X509Certificate II from My Store
             X509Store _storbase = new X509Store(@"MY", StoreLocation.CurrentUser);
             // OpenExistingOnly throws if the store does not exist, rather than creating it.
             _storbase.Open(OpenFlags.OpenExistingOnly);
 
-            X509Certificate2Collection _collect = _storbase.Certificates.Find(oX509FindType, SERIAL_SELECIONADO, true);
+            X509Certificate2Collection _collect = _storbase.Certificates.Find(X509FindType.FindBySerialNumber, SERIAL_SELECIONADO, true);
 
             // The field is updated only on exactly one match. Otherwise the earlier value, if any,
             // is used.
@@ -239,9 +235,7 @@ namespace MetodosCSharpVFP
 
                 while (en.MoveNext())
                 {
-                    X509Certificate2 cert = en.Current;
-
-                    oX509Cert = cert;
+                    oX509Cert = en.Current;
                     break;
                 }
             }
