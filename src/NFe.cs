@@ -221,11 +221,11 @@ namespace MetodosCSharpVFP
             String SERIAL_SELECIONADO = "5CBC46DAEE1A46D3";
 
             // get the X509Certificate II from My Store
-            X509Store _storbase = new X509Store(@"MY", StoreLocation.CurrentUser);
+            X509Store oX509Store = new X509Store(@"MY", StoreLocation.CurrentUser);
             // OpenExistingOnly throws if the store does not exist, rather than creating it.
-            _storbase.Open(OpenFlags.OpenExistingOnly);
+            oX509Store.Open(OpenFlags.OpenExistingOnly);
 
-            X509Certificate2Collection _collect = _storbase.Certificates.Find(X509FindType.FindBySerialNumber, SERIAL_SELECIONADO, true);
+            X509Certificate2Collection _collect = oX509Store.Certificates.Find(X509FindType.FindBySerialNumber, SERIAL_SELECIONADO, true);
 
             // The field is updated only on exactly one match. Otherwise the earlier value, if any,
             // is used.
@@ -262,7 +262,7 @@ namespace MetodosCSharpVFP
 
             // The store is closed only on success, since an exception from the service call skips
             // this line.
-            _storbase.Close();
+            oX509Store.Close();
 
             return xmlRetorno.OuterXml;
         }
