@@ -75,16 +75,8 @@ namespace MetodosCSharpVFP
 		{
 			try
 			{
-				DataTable oTb = new DataTable();
-
-				DataSet oDs;
-
-				oDs = GeraDsProd(XML,TipoXML);
-
-				oTb = oDs.Tables["DetalheNFe"];
-				MemoryStream memStream;
-				
-				memStream = new MemoryStream();
+				DataTable oTb = GeraDsProd(XML,TipoXML).Tables["DetalheNFe"];
+				MemoryStream memStream = new MemoryStream();
 				// The true argument writes the schema inline ahead of the rows, so the caller
 				// receives both.
 				oTb.WriteXml(memStream, true);
@@ -220,11 +212,11 @@ namespace MetodosCSharpVFP
 
                     // This assumes imposto directly follows prod. A prod with no next sibling
                     // throws a NullReferenceException here.
-                    if (node.NextSibling.Name.ToString() == "imposto")  //ICMS
+                    if (node.NextSibling.Name == "imposto")  //ICMS
                     {
                         for (int z = 0; z < node.NextSibling.ChildNodes.Count; z++)
                         {
-                            switch (node.NextSibling.ChildNodes.Item(z).Name.ToString())
+                            switch (node.NextSibling.ChildNodes.Item(z).Name)
                             {
                                 case "ICMS":
                                     // ICMS holds one group element, such as a per-CST variant,
@@ -233,7 +225,7 @@ namespace MetodosCSharpVFP
                                     {
                                         for (int j = 0; j < node.NextSibling.ChildNodes.Item(z).ChildNodes.Item(k).ChildNodes.Count; j++)
                                         {
-                                            switch (node.NextSibling.ChildNodes.Item(z).ChildNodes.Item(k).ChildNodes.Item(j).Name.ToString())
+                                            switch (node.NextSibling.ChildNodes.Item(z).ChildNodes.Item(k).ChildNodes.Item(j).Name)
                                             {
                                                 case "orig":
                                                     // orig, CSOSN and CST must be integers, or
@@ -275,7 +267,7 @@ namespace MetodosCSharpVFP
                                     {
                                         for (int j = 0; j < node.NextSibling.ChildNodes.Item(z).ChildNodes.Item(k).ChildNodes.Count; j++)
                                         {
-                                            switch (node.NextSibling.ChildNodes.Item(z).ChildNodes.Item(k).ChildNodes.Item(j).Name.ToString())
+                                            switch (node.NextSibling.ChildNodes.Item(z).ChildNodes.Item(k).ChildNodes.Item(j).Name)
                                             {
                                                 case "vIPI":
                                                     if (node.NextSibling.ChildNodes.Item(z).ChildNodes.Item(k).ChildNodes.Item(j).InnerXml != String.Empty)
@@ -295,7 +287,7 @@ namespace MetodosCSharpVFP
 
                     // infAdProd is read only when it sits two siblings after prod, i.e. right
                     // after imposto.
-                    if (node.NextSibling.NextSibling != null && node.NextSibling.NextSibling.Name.ToString() == "infAdProd" && !String.IsNullOrEmpty(node.NextSibling.NextSibling.InnerXml))
+                    if (node.NextSibling.NextSibling != null && node.NextSibling.NextSibling.Name == "infAdProd" && !String.IsNullOrEmpty(node.NextSibling.NextSibling.InnerXml))
                         newRowProd["infAdProd"] = node.NextSibling.NextSibling.InnerXml;
                 }
                 #endregion
