@@ -25,8 +25,7 @@ namespace MetodosCSharpVFP
         /// </summary>
         public Boleto AdicionaBoleto()
         {
-			Boleto _boleto = new Boleto();
-			return _boleto;
+			return new Boleto();
         }
 
 		/// <summary>
