@@ -77,8 +77,8 @@ namespace MetodosCSharpVFP
 			{
 				DataTable oTb = GeraDsProd(XML,TipoXML).Tables["DetalheNFe"];
 				MemoryStream memStream = new MemoryStream();
-				// The true argument writes the schema inline ahead of the rows, so the caller
-				// receives both.
+				// The true argument (writeHierarchy) also writes any child tables; no schema is
+				// written, only the rows.
 				oTb.WriteXml(memStream, true);
 				memStream.Seek(0, SeekOrigin.Begin);
 
